@@ -64,7 +64,7 @@ public class GameBehaviour : MonoBehaviour
         InitializePlayer();
         SetStage(GameStage.LookForBank);
 
-        if (Assistant.AssistantStateEnum.FirstLauch == Assistant.Instance.CurrentState)
+        if (Assistant.AssistantStateEnum.FirstLaunch == Assistant.Instance.CurrentState)
         {
             BottomSkills.Instance.Hide();
             GameGUI.instance.blockMove = true;
@@ -259,7 +259,7 @@ public class GameBehaviour : MonoBehaviour
             Rect rctToDelete = bests[i];
             // Before the first hacking tutorial only one bank is placed, at the farthest found
             // spot, with a fixed reward of 1000.
-            if (Assistant.Instance.CurrentState < Assistant.AssistantStateEnum.FirstHacking)
+            if (Assistant.Instance.CurrentState < Assistant.AssistantStateEnum.InspectingUpgrades)
             {
                 if (i == 0)
                 {

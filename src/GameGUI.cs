@@ -182,7 +182,7 @@ public class GameGUI: MonoBehaviour
         miniGame.difficulty = (LockGame.DifficultyEnum) (3 - GameBehaviour.instance.StageValue);
         miniGame.onEndGame = Hacked;
 
-        if (Assistant.Instance.CurrentState == Assistant.AssistantState.switch_to_hack)
+        if (Assistant.Instance.CurrentState == Assistant.AssistantStateEnum.FirstLaunch)
         {
             Assistant.Instance.Show(L.GetText("assistant_2"), true, null);
         }
@@ -193,7 +193,7 @@ public class GameGUI: MonoBehaviour
         ShowTopPanel();
         Fader.instance.SetAlpha(0);
 
-        if (Assistant.Instance.CurrentState == Assistant.AssistantState.use_weakness)
+        if (Assistant.Instance.CurrentState == Assistant.AssistantStateEnum.FirstLaunch)
         {
             // The delayed block runs 3 seconds later and sets blockMove while the assistant
             // speaks. The assistant's close callback is what clears blockMove again.
@@ -361,7 +361,7 @@ public class GameGUI: MonoBehaviour
         SGAnalytics.NewProgressionEvent(GameAnalyticsSDK.GA_Progression.GAProgressionStatus.GAProgressionStatusComplete, "chosen_bank_progress_" + GameBehaviour.instance.chosenReward);
 
         HideTopPanel();
-        if (Assistant.Instance.CurrentState == Assistant.AssistantState.collect_money_and_exit)
+        if (Assistant.Instance.CurrentState == Assistant.AssistantStateEnum.FirstLaunch)
             Assistant.Instance.NextState();
 
         if (PoliceController.instance != null)

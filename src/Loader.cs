@@ -16,7 +16,7 @@ public class Loader : MonoBehaviour {
     void Start ()
     {
 
-        Loading.Instance.Show(false);
+        Loading.Instance.Show(false, null);
 
         sw = new Stopwatch();
         worldGenerateThread = new Thread(() =>

@@ -114,7 +114,7 @@ public class LockGame : MonoBehaviour
 
         yield return new WaitForSeconds(1f);
         Close();
-        if (Assistant.Instance.CurrentState == Assistant.AssistantStateEnum.FirstLauch)
+        if (Assistant.Instance.CurrentState == Assistant.AssistantStateEnum.FirstLaunch)
         {
             GameGUI.instance.blockMove = true;
             Assistant.Instance.Show(L.GetText("assistant_3"), true, () =>
@@ -145,7 +145,7 @@ public class LockGame : MonoBehaviour
         
         cnt++;
 
-        if (Assistant.Instance.CurrentState == Assistant.AssistantStateEnum.FirstLauch)
+        if (Assistant.Instance.CurrentState == Assistant.AssistantStateEnum.FirstLaunch)
 		{
 		    // On the first launch no guess can win until the sixth click, which then wins whatever
 		    // index it names.

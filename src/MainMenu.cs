@@ -42,7 +42,7 @@ public class MainMenu : MonoBehaviour
 
     void Start()
     {
-        if (Assistant.Instance.CurrentState < Assistant.AssistantStateEnum.ShowWhatToDo)
+        if (Assistant.Instance.CurrentState < Assistant.AssistantStateEnum.InspectingUpgrades)
             skillsButton.gameObject.SetActive(false);
 
         if (Assistant.Instance.CurrentState == Assistant.AssistantStateEnum.InspectingUpgrades)
@@ -388,11 +388,11 @@ public class MainMenu : MonoBehaviour
 
     void EnableButtons()
     {
-        // Button 1 comes back only once the assistant has reached ShowWhatToDo, matching the check
+        // Button 1 comes back only once the assistant has reached InspectingUpgrades, matching the check
         // in Start. So the order of mainButtons matters.
         mainButtons[0].SetActive(true);
 
-        if (Assistant.Instance.CurrentState >= Assistant.AssistantStateEnum.ShowWhatToDo)
+        if (Assistant.Instance.CurrentState >= Assistant.AssistantStateEnum.InspectingUpgrades)
             mainButtons[1].SetActive(true);
 
         foreach (var b in disableButtons)

@@ -39,7 +39,7 @@ public class Player : BaseUnit
     {
         instance = this;
         myMaterial = GetComponentInChildren<MeshRenderer>().sharedMaterial;
-        speed = 10 + Skills.GetSkillLevel(SkillEnum.Speed)*0.2f;
+        speed = 10 + Skills.GetSkillLevel((int) SkillEnum.Speed)*0.2f;
         desiredSpeed = speed;
     }
 

@@ -32,7 +32,7 @@ public class PlayerCamera : MonoBehaviour
 
     void Start()
     {
-        if(Assistant.Instance.CurrentState < Assistant.AssistantStateEnum.AfterHacking)
+        if(Assistant.Instance.CurrentState < Assistant.AssistantStateEnum.InspectingUpgrades)
             glitchEasingTime = 9999;
 
         transform.localEulerAngles = new Vector3(xAngle, 90, 0);

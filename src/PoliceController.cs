@@ -90,10 +90,10 @@ public class PoliceController : MonoBehaviour {
 
         StartCoroutine(SpawnCoroutine());
 
-        // In the Initial tutorial state the caps are overridden, and two hunters are placed at the
+        // In the FirstLaunch tutorial state the caps are overridden, and two hunters are placed at the
         // ends of every highway. These hunters are not added to units, so they never count toward
         // caps and are never culled by distance.
-        if(Assistant.Instance.CurrentState == Assistant.AssistantState.Initial) {
+        if(Assistant.Instance.CurrentState == Assistant.AssistantStateEnum.FirstLaunch) {
             maxUnits = 6;
             maxMaxUnits = 8;
 

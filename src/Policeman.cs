@@ -196,7 +196,7 @@ public class Policeman : BaseUnit {
 
         // A one-time tutorial hint when a patrol first comes near: it grants bonus 1 and pauses
         // movement until the hint closes.
-        if (!PoliceController.instance.bonus_1_said && Assistant.Instance.CurrentState == Assistant.AssistantState.Initial && Vector3.Distance(transform.localPosition, Player.instance.transform.localPosition) < PoliceController.lookRadius * 1.75f) {
+        if (!PoliceController.instance.bonus_1_said && Assistant.Instance.CurrentState == Assistant.AssistantStateEnum.FirstLaunch && Vector3.Distance(transform.localPosition, Player.instance.transform.localPosition) < PoliceController.lookRadius * 1.75f) {
             PoliceController.instance.bonus_1_said = true;
             GameGUI.instance.blockMove = true;
 
@@ -210,7 +210,7 @@ public class Policeman : BaseUnit {
         }
 
         // This can fire again whenever skill 2 is not in progress, because no flag guards it.
-        if (Assistant.Instance.CurrentState == Assistant.AssistantState.Initial && !BottomSkills.Instance.IsInProgress(2) && Vector3.Distance(transform.localPosition, Player.instance.transform.localPosition) < PoliceController.lookRadius * 0.5f && isAlarm) {
+        if (Assistant.Instance.CurrentState == Assistant.AssistantStateEnum.FirstLaunch && !BottomSkills.Instance.IsInProgress(2) && Vector3.Distance(transform.localPosition, Player.instance.transform.localPosition) < PoliceController.lookRadius * 0.5f && isAlarm) {
             GameGUI.instance.blockMove = true;
 
             Wallet.SetBonusCount(2, 1);
@@ -228,7 +228,7 @@ public class Policeman : BaseUnit {
 
     public void CheckCollide() {
         // Catching the player ends the game only outside the tutorial state.
-        if (Assistant.Instance.CurrentState != Assistant.AssistantState.Initial && Vector3.Distance(transform.localPosition, Player.instance.transform.localPosition) < 0.5f && !Player.instance.Invisible) {
+        if (Assistant.Instance.CurrentState != Assistant.AssistantStateEnum.FirstLaunch && Vector3.Distance(transform.localPosition, Player.instance.transform.localPosition) < 0.5f && !Player.instance.Invisible) {
             GameGUI.instance.ShowLose();
         }
     }

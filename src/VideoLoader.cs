@@ -23,7 +23,7 @@ public class VideoLoader : MonoBehaviour {
         {
             sw.Start();
             Debug.LogFormat("Start {0}", sw.ElapsedMilliseconds);
-            w = new World(setGenerationLength: 800, setCutLength: 1000, setGenerationWidth: 800, setCutWidth: 1000, setSeed: 1798311006);
+            w = new World(hSizeMin: 800, hSizeMax: 1000, vSizeMin: 800, vSizeMax: 1000, seed: 1798311006);
             w.Generate();
             Debug.LogFormat("Generated {0}", sw.ElapsedMilliseconds);
             // done: 0 generating, 1 ready to render, 2 rendered, 3 animations started.

@@ -511,7 +511,7 @@ public class World
 			randomBuilding.name = string.Format("building.{0}", r.GetId());
 		}
 		
-		if (Assistant.Instance != null && Assistant.Instance.CurrentState != AssistentState.initial)
+		if (Assistant.Instance != null && Assistant.Instance.CurrentState != Assistant.AssistantStateEnum.FirstLaunch)
 		{
 			for (int i = 0; i < bonuses; i++)
 			{
