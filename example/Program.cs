@@ -106,7 +106,8 @@ public static class Commands
     }
 
     /// <summary>
-    /// Active, on an enabled canvas, and not inside a window whose animator was last told to close.
+    /// Active, on an enabled canvas, not scaled to nothing, and not inside a window whose animator
+    /// was last told to close.
     /// </summary>
     public static bool Shown(GameObject go)
     {
@@ -115,7 +116,7 @@ public static class Commands
         {
             var animator = t.GetComponent<Animator>();
             var canvas = t.GetComponent<Canvas>();
-            if ((animator != null && animator.lastTrigger == "close") || (canvas != null && !canvas.enabled)) return false;
+            if ((animator != null && animator.lastTrigger == "close") || (canvas != null && !canvas.enabled) || t.localScale == Vector3.zero) return false;
         }
         return true;
     }

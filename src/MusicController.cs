@@ -59,7 +59,7 @@ public class MusicController : MonoBehaviour
     {
         if (PlayerPrefs.GetInt("music", 1) == 1)
         {
-            if (!src.isPlaying && !stop)
+            if (src != null && !src.isPlaying && !stop)
                 Play();
         }
         else if (src != null)
@@ -89,5 +89,7 @@ public class MusicController : MonoBehaviour
 
     public void ChangePhase(int phase)
     {
+        this.phase = phase;
+        Play();
     }
 }

@@ -207,6 +207,18 @@ public static class Wallet
 
     public static void UpdateFuelNotification()
     {
+        int nid = PlayerPrefs.GetInt("notify_id1", 0);
+        SGNotification.CancelNotification(nid++);
+
+        if (Fuel > 0) { return; }
+        SGNotification.SendNotification(nid,
+            GetNextFuelDeltaTime(),
+            L.GetText("notify_title1"),
+            L.GetText("notify_text1"),
+            new Color32(47, 96, 255, 255),
+            true, false, true, "app_icon");
+        PlayerPrefs.SetInt("notify_id1", nid);
+        PlayerPrefs.Save();
     }
 
     public static void UpdateSkillNotification()

@@ -72,12 +72,17 @@ public abstract class GameTest : IDisposable
 
     protected static string Printed(params string[] commands)
     {
+        return Printed(() => Run(commands));
+    }
+
+    protected static string Printed(Action action)
+    {
         var output = new StringWriter();
         var console = Console.Out;
         Console.SetOut(output);
         try
         {
-            Run(commands);
+            action();
         }
         finally
         {
