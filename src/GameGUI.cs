@@ -63,6 +63,8 @@ public class GameGUI: MonoBehaviour
 
     public void UpdateTopPanel()
     {
+        softCurrency.text = (Wallet.Soft + (GameBehaviour.instance != null ? GameBehaviour.instance.bonusGold : 0)).ToString();
+        fuel.text = Wallet.Fuel > 999999 ? "∞" : Wallet.Fuel.ToString();
     }
 
     void OnDestroy()
@@ -379,6 +381,7 @@ public class GameGUI: MonoBehaviour
 
         EndGame();
 
+        Wallet.ReportLose();
         Wallet.LastWin = false;
 
         SGAnalytics.NewProgressionEvent(GameAnalyticsSDK.GA_Progression.GAProgressionStatus.GAProgressionStatusFail, "game");
@@ -474,7 +477,7 @@ public class GameGUI: MonoBehaviour
                 break;
 
             case "bonus3":
-                 Wallet.SetBonusCount(0, Wallet.GetBonusCount(2)+1);
+                 Wallet.SetBonusCount(2, Wallet.GetBonusCount(2)+1);
                 break;
 
             case "fuel":

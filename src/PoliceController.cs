@@ -323,7 +323,7 @@ public class PoliceController : MonoBehaviour {
             return;
         }
 
-        GameObject _police = Instantiate(Resources.Load("Game/World/Objects/Prefabs/police")) as GameObject;
+        GameObject _police = Instantiate(Resources.Load("Game/World/Objects/Prefabs/police"), new Vector3(startCrossroad.position.x, 0.1f, startCrossroad.position.y), Quaternion.identity) as GameObject;
         _police.transform.SetParent(transform);
         Policeman police = _police.GetComponent<Policeman>();
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -105,6 +106,86 @@ public abstract class GameTest : IDisposable
     protected static T Find<T>(string path)
     {
         return Commands.Find(path).GetComponent<T>();
+    }
+
+    /// <summary>
+    /// Within distance of the axis-aligned segment from a to b.
+    /// </summary>
+    protected static bool OnSegment(Vector2 a, Vector2 b, Vector2 point, float distance = 0.01f)
+    {
+        var closest = new Vector2(Mathf.Clamp(point.x, Mathf.Min(a.x, b.x), Mathf.Max(a.x, b.x)), Mathf.Clamp(point.y, Mathf.Min(a.y, b.y), Mathf.Max(a.y, b.y)));
+        return Vector2.Distance(point, closest) < distance;
+    }
+
+    protected static bool OnStreet(Street street, Vector2 point)
+    {
+        return OnSegment(new Vector2(street.x0, street.y0), new Vector2(street.x1, street.y1), point);
+    }
+
+    protected static string Key(Vector2 direction)
+    {
+        return "key " + (direction == Vector2.up ? "W" : direction == Vector2.down ? "S" : direction == Vector2.left ? "A" : "D");
+    }
+
+    /// <summary>
+    /// Drives the player with the keys along the shortest way of crossroads to a crossroad (past no
+    /// bank), then on to the next one given, until done; each frame first lets react answer what
+    /// shows.
+    /// </summary>
+    protected static void Drive(Vector2 to, Vector2? then, Func<bool> done, Action react = null)
+    {
+        var player = Player.instance;
+        var crossroads = GameBehaviour.instance.world.Streets.SelectMany(s => s.Crossroads).ToList();
+        Func<Vector2, Vector2, bool> same = (a, b) => Vector2.Distance(a, b) < 0.01f;
+        List<Vector2> route = null;
+        for (var i = 0; i < 300 * Engine.FramesPerSecond && !done(); i++)
+        {
+            if (react != null) react();
+            var at = route == null ? -1 : route.FindLastIndex(p => same(p, player.endCrossroad.position));
+            if (at < 0)
+            {
+                var from = player.endCrossroad.position;
+                var previous = new Dictionary<Vector2, Vector2> { { from, from } };
+                var queue = new Queue<Vector2>(new[] { from });
+                while (queue.Count > 0 && !previous.Keys.Any(p => same(p, to)))
+                {
+                    var p = queue.Dequeue();
+                    foreach (var c in crossroads.Where(c => same(c.position, p)).SelectMany(BaseUnit.GetAvailableMoves).Where(c => !previous.ContainsKey(c.position) && (then.HasValue || !PassesABank(p, c.position))))
+                    {
+                        previous[c.position] = p;
+                        queue.Enqueue(c.position);
+                    }
+                }
+                route = new List<Vector2> { previous.Keys.First(p => same(p, to)) };
+                while (route[0] != from) route.Insert(0, previous[route[0]]);
+                if (then.HasValue && (route.Count < 2 || !same(route[route.Count - 2], then.Value))) route.Add(then.Value);
+                at = 0;
+            }
+            var want = at + 1 < route.Count ? (route[at + 1] - route[at]).normalized : Vector2.zero;
+            if (want != Vector2.zero && (i == 0 || player.NextMoveVector != want))
+            {
+                Run(Key(want));
+            }
+            Commands.Frame();
+        }
+        Assert.True(done(), string.Join(" ", route ?? new List<Vector2>()) + " | at " + player.startCrossroad.position + "->" + player.endCrossroad.position + " " + player.position + " stage " + GameBehaviour.instance.Stage);
+    }
+
+    static bool PassesABank(Vector2 from, Vector2 to)
+    {
+        return GameBehaviour.instance.PoiGameObjects.Any(g => OnSegment(from, to, new Vector2(g.transform.localPosition.x, g.transform.localPosition.z), 2));
+    }
+
+    /// <summary>
+    /// Drives onto the street segment that holds bank i, until the lock game has opened.
+    /// </summary>
+    protected static void DriveToBank(int i, Action react = null)
+    {
+        var bank = GameBehaviour.instance.PoiGameObjects[i].transform.localPosition;
+        var at = new Vector2(bank.x, bank.z);
+        var sides = BaseUnit.GetAvailableMovesOnStreet(GameBehaviour.instance.world.Streets.First(s => OnStreet(s, at)), at);
+        Drive(sides[0].position, sides[1].position, () => GameBehaviour.instance.Stage == GameBehaviour.GameStage.Hacking, react);
+        Commands.Frame();
     }
 
     /// <summary>

@@ -42,7 +42,7 @@ public class StartTests : GameTest
     public void G2_BanksWithRewardsReplaceBuildingsBesideStreets_PlayerParkedOnACrossroad_ArrowsPointAtBanks()
     {
         var game = Play();
-        Assert.Equal(SceneManager.GetActiveScene().buildIndex, Scenes.Game);
+        Assert.Equal(Scenes.Game, SceneManager.GetActiveScene().buildIndex);
         Assert.False(Shown("GUI/Loading"));
         Assert.Equal(3, game.PoiGameObjects.Length);
         Assert.InRange(game.rewards[0], 900, 1099);
@@ -55,7 +55,7 @@ public class StartTests : GameTest
         {
             var poi = game.PoiGameObjects[i].transform.localPosition;
             Assert.Equal(game.rewards[i].ToString(), game.PoiGameObjects[i].GetComponentInChildren<TextMesh>().text);
-            Assert.Contains(game.world.Streets, s => s.HasPoint(new Vector2(poi.x, poi.z)));
+            Assert.Contains(game.world.Streets, s => OnStreet(s, new Vector2(poi.x, poi.z)));
             Assert.Contains(banks, b => Vector2.Distance(new Vector2(b.transform.localPosition.x, b.transform.localPosition.z), new Vector2(poi.x, poi.z)) < 40);
         }
 
