@@ -123,11 +123,16 @@ namespace UnityEngine
 
     public class Animator : Behaviour
     {
-        public string lastTrigger { get; private set; }
+        [SerializeField] string trigger;
+
+        public string lastTrigger
+        {
+            get { return trigger; }
+        }
 
         public void SetTrigger(string name)
         {
-            lastTrigger = name;
+            trigger = name;
         }
     }
 

@@ -31,11 +31,6 @@ namespace UnityEngine
             set { localRotation = Quaternion.Euler(value.x, value.y, value.z); }
         }
 
-        public int childCount
-        {
-            get { return children.Count; }
-        }
-
         public void SetParent(Transform newParent, bool worldPositionStays = true)
         {
             var world = position;

@@ -217,6 +217,7 @@ public class GameTests : GameTest
         Run("wait 2");
         Assert.Equal("₡" + gold, Text("WinCanvas/Win(Clone)/Reward"));
 
+        Assert.False(Shown("WinCanvas/Win(Clone)/msgbox_buy_x2"));
         Run("click WinCanvas/Win(Clone)/Buttons/x2");
         Assert.True(Shown("WinCanvas/Win(Clone)/msgbox_buy_x2"));
         Assert.Equal("$2", Text("WinCanvas/Win(Clone)/msgbox_buy_x2/layout/YES/Text"));
