@@ -168,7 +168,7 @@ public abstract class GameTest : IDisposable
             }
             Commands.Frame();
         }
-        Assert.True(done(), string.Join(" ", route ?? new List<Vector2>()) + " | at " + player.startCrossroad.position + "->" + player.endCrossroad.position + " " + player.position + " stage " + GameBehaviour.instance.Stage);
+        Assert.True(done(), "stuck at " + player.Position2d + " in " + GameBehaviour.instance.Stage);
     }
 
     static bool PassesABank(Vector2 from, Vector2 to)
@@ -179,12 +179,12 @@ public abstract class GameTest : IDisposable
     /// <summary>
     /// Drives onto the street segment that holds bank i, until the lock game has opened.
     /// </summary>
-    protected static void DriveToBank(int i, Action react = null)
+    protected static void DriveToBank(int i)
     {
         var bank = GameBehaviour.instance.PoiGameObjects[i].transform.localPosition;
         var at = new Vector2(bank.x, bank.z);
         var sides = BaseUnit.GetAvailableMovesOnStreet(GameBehaviour.instance.world.Streets.First(s => OnStreet(s, at)), at);
-        Drive(sides[0].position, sides[1].position, () => GameBehaviour.instance.Stage == GameBehaviour.GameStage.Hacking, react);
+        Drive(sides[0].position, sides[1].position, () => GameBehaviour.instance.Stage == GameBehaviour.GameStage.Hacking);
         Commands.Frame();
     }
 

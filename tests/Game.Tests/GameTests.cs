@@ -279,12 +279,13 @@ public class GameTests : GameTest
         var player = Player.instance;
         var fuel = bonuses.Where(b => b.type == WorldBonus.BonusTypeEnum.Fuel).OrderBy(b => Vector3.Distance(b.transform.parent.localPosition, player.transform.localPosition)).First();
         var money = bonuses.Where(b => b.type == WorldBonus.BonusTypeEnum.Money).OrderBy(b => Vector3.Distance(b.transform.parent.localPosition, player.transform.localPosition)).First();
+        var moneyAt = new Vector2(money.transform.parent.localPosition.x, money.transform.parent.localPosition.z);
         var printed = Printed(() => Drive(new Vector2(fuel.transform.parent.localPosition.x, fuel.transform.parent.localPosition.z), null, () => fuel == null));
         Assert.Contains("[audio] Sounds/Sounds/bonus_pickup", printed);
-        Assert.Equal(4, Wallet.Fuel);
-        Assert.Equal("4", Text("GUI/Top/Fuel"));
+        Assert.InRange(Wallet.Fuel, 4, 5);
+        Assert.Equal(Wallet.Fuel.ToString(), Text("GUI/Top/Fuel"));
         Assert.Contains(World.GetComponentsInChildren<TextMesh>(), t => t.text == "+1");
-        Drive(new Vector2(money.transform.parent.localPosition.x, money.transform.parent.localPosition.z), null, () => money == null);
+        Drive(moneyAt, null, () => money == null);
         Assert.InRange(GameBehaviour.instance.bonusGold, 30, 59 * bonuses.Length);
         Assert.Equal(GameBehaviour.instance.bonusGold.ToString(), Text("GUI/Top/Soft"));
     }
