@@ -19,7 +19,7 @@ public class BottomSkills : MonoBehaviour
 
     public bool IsInProgress(int index)
     {
-        return Time.time > activations[index] && Time.time < activations[index] + durations[index];
+        return Time.time >= activations[index] && Time.time < activations[index] + durations[index];
     }
 
     private void Awake()
@@ -58,8 +58,8 @@ public class BottomSkills : MonoBehaviour
         Wallet.SetBonusCount(index, --count);
         counts[index].text = count.ToString();
         GameBehaviour.instance.bonusesUsed = true;
-        UpdateButtons();
         activations[index] = Time.time;
+        UpdateButtons();
         Assistant.Instance.Close();
 
         if (index == 0)
@@ -89,7 +89,7 @@ public class BottomSkills : MonoBehaviour
         for (int i = 0; i < bonusCount; i++)
         {
             counts[i].text = Wallet.GetBonusCount(i).ToString();
-            if (Wallet.GetBonusCount(i) <= 0 || (Time.time > activations[i] && Time.time < activations[i] + durations[i]))
+            if (Wallet.GetBonusCount(i) <= 0 || IsInProgress(i))
             {
                 buttons[i].interactable = false;
             }
@@ -98,6 +98,13 @@ public class BottomSkills : MonoBehaviour
                 buttons[i].interactable = true;
             }
         }
+    }
+
+    private void OnDestroy()
+    {
+        // The slowdown is on static fields, so a run that ends before Deactivate must undo it here.
+        if (IsInProgress(1))
+            Deactivate(1);
     }
 
     private void Deactivate(int index)

@@ -148,6 +148,7 @@ public class MainMenu : MonoBehaviour
         if (newSoftCurrency != PlayerPrefs.GetInt("last_soft", 0))
         {
             softCurrency.text = PlayerPrefs.GetInt("last_soft", 0).ToString();
+            currentSoft = PlayerPrefs.GetInt("last_soft", 0);
 
             desiredSoft = newSoftCurrency;
             PlayerPrefs.SetInt("last_soft", newSoftCurrency);
@@ -425,10 +426,10 @@ public class MainMenu : MonoBehaviour
         else
             GlitchEffect.Instance.enabled = true;
 
-        // Ease by 5 per second toward the target. CeilToInt rounds the shown value up, so a rising
-        // count reaches the target without stopping one short.
+        // Ease by 5 per second toward the target. RoundToInt rounds the shown value to the nearest,
+        // so a rising or falling count reaches the target without stopping one short.
         currentSoft = Mathf.Lerp(currentSoft, desiredSoft, Time.deltaTime * 5f);
-        softCurrency.text = Mathf.CeilToInt(currentSoft).ToString();
+        softCurrency.text = Mathf.RoundToInt(currentSoft).ToString();
 
         if (Time.time > nextGlitch)
         {

@@ -45,10 +45,8 @@ public class PoliceController : MonoBehaviour {
     void Awake() {
         alertBack = Resources.Load<AudioClip>("Sounds/Sounds/alarm");
 
-        // Each level of skill 5 shrinks the static sight radius by 5% of its current value; at
-        // level 2, 15 becomes 13.5. Because the field is static, the reduction compounds across
-        // every Awake in the same session.
-        lookRadius -= lookRadius * Skills.GetSkillLevel(5) * 0.05f;
+        // Each level of skill 5 shrinks the sight radius by 5% of 15; at level 2, 15 becomes 13.5.
+        lookRadius = 15f - 15f * Skills.GetSkillLevel(5) * 0.05f;
 
         src = gameObject.AddComponent<AudioSource>();
         src.volume = 1.0f;

@@ -227,6 +227,7 @@ namespace UnityEngine
         public static float Cos(float f) { return (float) Math.Cos(f); }
         public static float Pow(float f, float p) { return (float) Math.Pow(f, p); }
         public static int CeilToInt(float f) { return (int) Math.Ceiling(f); }
+        public static int RoundToInt(float f) { return (int) Math.Round(f); }
     }
 
     public struct Color

@@ -25,7 +25,6 @@ public abstract class GameTest : IDisposable
         SGAds.VideoReady = true;
         SGAds.Result = ShowResult.Finished;
         SGIAP.Paid = false;
-        PoliceController.lookRadius = 15;
         L.Translate("English");
         Engine.Exceptions.Clear();
     }

@@ -182,6 +182,7 @@ public class GameTests : GameTest
     [Fact]
     public void G5_PoliceSpawnAroundThePlayer_OneThatSeesItRaisesTheAlarmAndChases_InvisibilityEndsIt()
     {
+        Skills.SetSkillLevel(5, 5);
         Play();
         Hack(0);
         var bank = GameBehaviour.instance.chosenReward;
@@ -190,11 +191,15 @@ public class GameTests : GameTest
         Assert.All(Units, u => Assert.InRange(Vector3.Distance(u.transform.localPosition, Player.instance.transform.localPosition), 60, 121));
         MeetThePolice(() => Units.Any(u => u.isAlarm));
         Assert.True(GameBehaviour.instance.alarmRaised);
-        Assert.InRange(Units.Where(u => u.isAlarm).Min(u => Vector3.Distance(u.transform.localPosition, Player.instance.transform.localPosition)), 0, 15);
+        Assert.InRange(Units.Where(u => u.isAlarm).Min(u => Vector3.Distance(u.transform.localPosition, Player.instance.transform.localPosition)), 0, 11.25f);
         Until(() => PoliceController.instance.GetComponent<AudioSource>().isPlaying, 0.5f);
         Run("key F12", "wait 0.2");
         Assert.DoesNotContain(Units, u => u.isAlarm);
         Assert.False(PoliceController.instance.GetComponent<AudioSource>().isPlaying);
+        Play();
+        Hack(0);
+        Until(() => Units.Length > 0, 30);
+        Assert.Equal(11.25f, PoliceController.lookRadius, 4);
     }
 
     [Fact]
@@ -294,7 +299,7 @@ public class GameTests : GameTest
     public void G10_PowerUpsSpendOneAndLastThreeSecondsPlusSkillLevels_SpeedSlowdownInvisibility()
     {
         Wallet.SetBonusCount(0, 1);
-        Wallet.SetBonusCount(1, 1);
+        Wallet.SetBonusCount(1, 2);
         Wallet.SetBonusCount(2, 2);
         Skills.SetSkillLevel(6, 5);
         Play();
@@ -304,6 +309,7 @@ public class GameTests : GameTest
         Assert.Equal("0", Text("GUI/BottomSkills/Skill0/Text"));
         Assert.Equal("1", Text("GUI/BottomSkills/Skill2/Text"));
         Assert.False(Find<Button>("GUI/BottomSkills/Skill0").interactable);
+        Assert.False(Find<Button>("GUI/BottomSkills/Skill2").interactable);
         Assert.Equal(2 * speed, player.desiredSpeed);
         Assert.Equal(0.03f, PoliceController.normalSpeed, 4);
         Assert.Equal(0.1f, StreetScript.speed, 4);
@@ -314,11 +320,16 @@ public class GameTests : GameTest
         Assert.Equal(3f, PoliceController.normalSpeed, 4);
         Assert.Equal(0.6f, StreetScript.speed, 4);
         Assert.False(player.Invisible);
+        Assert.True(Find<Button>("GUI/BottomSkills/Skill2").interactable);
         Run("wait 3");
         Assert.Equal(speed, player.desiredSpeed);
         Assert.Equal(0, Find<Image>("GUI/BottomSkills/Skill0/Fill").fillAmount);
         Run("click GUI/BottomSkills/Skill0");
         Assert.Equal(speed, player.desiredSpeed);
+        Run("click GUI/BottomSkills/Skill1", "key F11");
+        Play();
+        Assert.Equal(3f, PoliceController.normalSpeed, 4);
+        Assert.Equal(0.6f, StreetScript.speed, 4);
     }
 
     [Fact]

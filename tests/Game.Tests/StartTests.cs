@@ -30,6 +30,11 @@ public class StartTests : GameTest
         Run("wait 3");
         Assert.Equal("500", Text("Menu/Top/Soft"));
         Assert.True(Shown("Menu/Skills"));
+        Wallet.Soft = 200;
+        Start(Scenes.Menu);
+        Assert.InRange(int.Parse(Text("Menu/Top/Soft")), 201, 500);
+        Run("wait 3");
+        Assert.Equal("200", Text("Menu/Top/Soft"));
 
         Wallet.SetInfinityFuel();
         Wallet.ReportOffer();
