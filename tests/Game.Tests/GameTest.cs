@@ -128,13 +128,14 @@ public abstract class GameTest : IDisposable
 
     /// <summary>
     /// Drives the player with the keys along the shortest way of crossroads to a crossroad (past no
-    /// bank), then on to the next one given, until done; each frame first lets react answer what
-    /// shows.
+    /// bank and through no exit), then on to the next one given, until done; each frame first lets
+    /// react answer what shows.
     /// </summary>
     protected static void Drive(Vector2 to, Vector2? then, Func<bool> done, Action react = null)
     {
         var player = Player.instance;
         var crossroads = GameBehaviour.instance.world.Streets.SelectMany(s => s.Crossroads).ToList();
+        var exits = GameBehaviour.instance.world.Streets.Where(s => s.size == Street.StreetSize.Highway).SelectMany(s => new[] { s.Crossroads[0].position, s.Crossroads[1].position }).ToList();
         Func<Vector2, Vector2, bool> same = (a, b) => Vector2.Distance(a, b) < 0.01f;
         List<Vector2> route = null;
         for (var i = 0; i < 300 * Engine.FramesPerSecond && !done(); i++)
@@ -149,7 +150,7 @@ public abstract class GameTest : IDisposable
                 while (queue.Count > 0 && !previous.Keys.Any(p => same(p, to)))
                 {
                     var p = queue.Dequeue();
-                    foreach (var c in crossroads.Where(c => same(c.position, p)).SelectMany(BaseUnit.GetAvailableMoves).Where(c => !previous.ContainsKey(c.position) && (then.HasValue || !PassesABank(p, c.position))))
+                    foreach (var c in crossroads.Where(c => same(c.position, p)).SelectMany(BaseUnit.GetAvailableMoves).Where(c => !previous.ContainsKey(c.position) && (then.HasValue || !PassesABank(p, c.position)) && (same(c.position, to) || !exits.Any(e => same(e, c.position)))))
                     {
                         previous[c.position] = p;
                         queue.Enqueue(c.position);
@@ -182,8 +183,8 @@ public abstract class GameTest : IDisposable
     {
         var bank = GameBehaviour.instance.PoiGameObjects[i].transform.localPosition;
         var at = new Vector2(bank.x, bank.z);
-        var sides = BaseUnit.GetAvailableMovesOnStreet(GameBehaviour.instance.world.Streets.First(s => OnStreet(s, at)), at);
-        Drive(sides[0].position, sides[1].position, () => GameBehaviour.instance.Stage == GameBehaviour.GameStage.Hacking);
+        var sides = GameBehaviour.instance.world.Streets.Where(s => OnStreet(s, at)).Select(s => BaseUnit.GetAvailableMovesOnStreet(s, at)).OrderByDescending(m => m.Count).First();
+        Drive(sides[0].position, sides.Count > 1 ? sides[1].position : at, () => GameBehaviour.instance.Stage == GameBehaviour.GameStage.Hacking);
         Commands.Frame();
     }
 

@@ -182,7 +182,6 @@ public class GameTests : GameTest
     [Fact]
     public void G5_PoliceSpawnAroundThePlayer_OneThatSeesItRaisesTheAlarmAndChases_InvisibilityEndsIt()
     {
-        Skills.SetSkillLevel(5, 5);
         Play();
         Hack(0);
         var bank = GameBehaviour.instance.chosenReward;
@@ -191,15 +190,19 @@ public class GameTests : GameTest
         Assert.All(Units, u => Assert.InRange(Vector3.Distance(u.transform.localPosition, Player.instance.transform.localPosition), 60, 121));
         MeetThePolice(() => Units.Any(u => u.isAlarm));
         Assert.True(GameBehaviour.instance.alarmRaised);
-        Assert.InRange(Units.Where(u => u.isAlarm).Min(u => Vector3.Distance(u.transform.localPosition, Player.instance.transform.localPosition)), 0, 11.25f);
+        Assert.InRange(Units.Where(u => u.isAlarm).Min(u => Vector3.Distance(u.transform.localPosition, Player.instance.transform.localPosition)), 0, 15);
         Until(() => PoliceController.instance.GetComponent<AudioSource>().isPlaying, 0.5f);
         Run("key F12", "wait 0.2");
         Assert.DoesNotContain(Units, u => u.isAlarm);
         Assert.False(PoliceController.instance.GetComponent<AudioSource>().isPlaying);
-        Play();
-        Hack(0);
-        Until(() => Units.Length > 0, 30);
-        Assert.Equal(11.25f, PoliceController.lookRadius, 4);
+        Skills.SetSkillLevel(5, 5);
+        for (var run = 0; run < 2; run++)
+        {
+            Play();
+            Hack(0);
+            Until(() => Units.Length > 0, 30);
+            Assert.Equal(11.25f, PoliceController.lookRadius, 4);
+        }
     }
 
     [Fact]
