@@ -127,6 +127,14 @@ public abstract class GameTest : IDisposable
     }
 
     /// <summary>
+    /// The highway ends, where reaching one while escaping wins.
+    /// </summary>
+    protected static IEnumerable<Crossroad> Exits
+    {
+        get { return GameBehaviour.instance.world.Streets.Where(s => s.size == Street.StreetSize.Highway).SelectMany(s => new[] { s.Crossroads[0], s.Crossroads[1] }); }
+    }
+
+    /// <summary>
     /// Drives the player with the keys along the shortest way of crossroads to a crossroad (past no
     /// bank and through no exit), then on to the next one given, until done; each frame first lets
     /// react answer what shows.
@@ -135,7 +143,7 @@ public abstract class GameTest : IDisposable
     {
         var player = Player.instance;
         var crossroads = GameBehaviour.instance.world.Streets.SelectMany(s => s.Crossroads).ToList();
-        var exits = GameBehaviour.instance.world.Streets.Where(s => s.size == Street.StreetSize.Highway).SelectMany(s => new[] { s.Crossroads[0].position, s.Crossroads[1].position }).ToList();
+        var exits = Exits.Select(c => c.position).ToList();
         Func<Vector2, Vector2, bool> same = (a, b) => Vector2.Distance(a, b) < 0.01f;
         List<Vector2> route = null;
         for (var i = 0; i < 300 * Engine.FramesPerSecond && !done(); i++)

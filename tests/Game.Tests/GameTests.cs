@@ -46,8 +46,7 @@ public class GameTests : GameTest
     static void Escape(Action react = null)
     {
         var player = Player.instance.Position2d;
-        var end = GameBehaviour.instance.world.Streets.Where(s => s.size == Street.StreetSize.Highway)
-            .SelectMany(s => new[] { s.Crossroads[0], s.Crossroads[1] }).OrderBy(c => Vector2.Distance(c.position, player)).First();
+        var end = Exits.OrderBy(c => Vector2.Distance(c.position, player)).First();
         Drive(end.position, null, () => GameBehaviour.instance.Stage == GameBehaviour.GameStage.End, react);
     }
 
