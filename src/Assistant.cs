@@ -61,14 +61,16 @@ public class Assistant : MonoBehaviour
     }
 
     /// <summary>
-    /// The callback fires on every close, including forced closes from skills.
+    /// The callback fires once, on the first close after Show, including forced closes from skills.
     /// </summary>
     public void Close()
     {
         gameObject.SetActive(false);
         if (callback != null)
         {
-            callback();
+            var shownCallback = callback;
+            callback = null;
+            shownCallback();
         }
     }
 

@@ -140,9 +140,9 @@ public class GameBehaviour : MonoBehaviour
         for (int i = 0; i < PoiGameObjects.Length; i++)
         {
             PoiGameObjects[i].GetComponent<Animator>().SetTrigger("remove");
-            // Destroy takes seconds here, so the removed objects stay alive for 2000 seconds after
-            // the remove trigger.
-            Destroy(PoiGameObjects[i], 2000);
+            // Destroy takes seconds here, so the removed objects go 2 seconds after the remove
+            // trigger.
+            Destroy(PoiGameObjects[i], 2);
         }
 
         // Emptied so Player's LookForBank loop finds nothing to reach once the stage has moved on.
@@ -248,14 +248,14 @@ public class GameBehaviour : MonoBehaviour
         }
 
 
-        // Sized to three with gaps; the null entries are filtered out at the end, so indexes after
-        // that no longer match rewards.
+        // Sized to three with gaps; the null entries are filtered out at the end, so each bank's
+        // slot, and its reward, is kept in its name.
         PoiGameObjects = new GameObject[rpositions.Length];
         for (int i = 0; i < poiCount; ++i)
         {
             // убираем лишние объекты в tut
-            if (!rpositions[i].HasValue) continue;
-            Vector3 pos = rpositions[i].Value;
+            if (!rpositions[i].HasValue && (i > 0 || Assistant.Instance.CurrentState >= Assistant.AssistantStateEnum.InspectingUpgrades)) continue;
+            Vector3 pos = rpositions[i].GetValueOrDefault();
             Rect rctToDelete = bests[i];
             // Before the first hacking tutorial only one bank is placed, at the farthest found
             // spot, with a fixed reward of 1000.
@@ -263,8 +263,9 @@ public class GameBehaviour : MonoBehaviour
             {
                 if (i == 0)
                 {
-                    rctToDelete = bests.Last();
-                    pos = rpositions.Where(p => p.HasValue).Last().Value;
+                    var farthest = Array.FindLastIndex(rpositions, p => p.HasValue);
+                    rctToDelete = bests[farthest];
+                    pos = rpositions[farthest].Value;
                     rewards[i] = 1000;
                 }
                 else continue;

@@ -19,8 +19,8 @@ public class GridResizer : MonoBehaviour {
 	
 	// Update is called once per frame
 	void Update () {
-        float gridWidth = minSpacing.x * (rows - 1);
-        float gridHeight = minSpacing.y * (columns - 1);
+        float gridWidth = minSpacing.x * (columns - 1);
+        float gridHeight = minSpacing.y * (rows - 1);
         float itemSizeW = (rectTransform.rect.width - gridWidth) / columns;
         float itemSizeH = (rectTransform.rect.height - gridHeight) / rows;
         // Cells stay square at the smaller fit; e.g. 500x300 rect, 4 columns, 3 rows, zero

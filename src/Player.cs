@@ -105,15 +105,15 @@ public class Player : BaseUnit
 		{
             for (int i = 0; i < GameBehaviour.instance.PoiGameObjects.Length; i++)
 			{
-				// Entering within 1 unit of a bank records its index as StageValue and starts
-				// Hacking for that bank.
+				// Entering within 1 unit of a bank records its slot, from its name "POI_" + slot, as
+				// StageValue and starts Hacking for that bank.
 				if (Vector3.Distance(transform.localPosition, GameBehaviour.instance.PoiGameObjects[i].transform.localPosition) < 1)
 				{
 					//Second parametr is index of bank 
 					SGAnalytics.NewDesignEvent("chosen_bank", i); 
 					SGAnalytics.NewProgressionEvent(GameAnalyticsSDK.GA_Progression.GAProgressionStatus.GAProgressionStatusStart, "chosen_bank_progress_" + i);
 
-			        GameBehaviour.instance.StageValue = i;
+			        GameBehaviour.instance.StageValue = int.Parse(GameBehaviour.instance.PoiGameObjects[i].name.Substring("POI_".Length));
 					GameBehaviour.instance.SetStage(GameBehaviour.GameStage.Hacking);
 					break;	
 				}

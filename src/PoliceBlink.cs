@@ -38,7 +38,7 @@ public class PoliceBlink : MonoBehaviour {
         {
             renderer.material.mainTexture = sprite1;
             light.color = light1;
-            trail.material.SetColor("_TintColor", light1);
+            trail.material.SetColor("_TintColor", alarm ? light1 : trailLight);
         }
         else
         {

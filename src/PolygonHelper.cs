@@ -29,9 +29,7 @@ public static class PolygonHelper
 		Vector2 d2 = (point - start);
 		Vector2 d3 = (end - point);
 		
-		// The test adds the vectors rather than their lengths. For any point, d3 + d2 equals end -
-		// start, so this sum is zero up to float error wherever the point is.
-		if ((d3 + d2 - d1).magnitude < 0.0001f)
+		if (Mathf.Abs(d3.magnitude + d2.magnitude - d1.magnitude) < 0.0001f)
 		{
 			return true;
 		}

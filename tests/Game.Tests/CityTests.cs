@@ -47,6 +47,7 @@ public class CityTests
                 if (street.DoesIntersect(other, out point))
                 {
                     Assert.Contains(street.Crossroads, c => Vector2.Distance(c.position, point) < 0.001f);
+                    Assert.True(street.HasPoint(point) && !street.HasPoint(point + Vector2.one));
                 }
             }
         }

@@ -337,6 +337,7 @@ public class GameTests : GameTest
     [Fact]
     public void G11_TheTutorialRunGuidesThroughItsSteps_CannotBeLost_ItsWinMovesOn_TheSecondRunOpensWithAssistant8()
     {
+        PlayerPrefs.SetInt("bonus_1", 1);
         var game = Play(true);
         Func<string, bool> says = key => Shown("GUI/Assistant") && Text("GUI/Assistant/assistant/bubble/Text") == L.GetText(key);
         Assert.True(says("assistant_1") && GameGUI.instance.blockMove);
@@ -355,13 +356,14 @@ public class GameTests : GameTest
         ClickLock(12);
         Run("wait 2.1");
         Assert.True(says("assistant_3") && GameGUI.instance.blockMove);
-        Run("click GUI/Assistant", "wait 3.1");
+        Run("click GUI/Assistant", "click GUI/BottomSkills/Skill1", "wait 3.1");
         Assert.True(says("assistant_4") && GameGUI.instance.blockMove);
         Run("click GUI/Assistant");
         Assert.True(says("assistant_4"));
         Run("click GUI/BottomSkills/Skill0", "key Space");
         Assert.False(Shown("GUI/Assistant"));
         Until(() => Units.Length > 0, 10);
+        Run("wait 1");
         Assert.Equal(2 * game.world.Streets.Count(s => s.size == Street.StreetSize.Highway), Units.Count(u => u.playerHunter));
         Until(() => says("assistant_5"), 300);
         Run("click GUI/BottomSkills/Skill1");
