@@ -188,9 +188,9 @@ public class GameBehaviour : MonoBehaviour
 
         // Only visible buildings smaller than 5000 in area can become banks; if none qualify,
         // every bests entry stays an empty Rect.
-        var rend = world.Buildings.Where(b => b.GetSquare() < 5000f && b.IsVisible());
+        var candidates = world.Buildings.Where(b => b.GetSquare() < 5000f && b.IsVisible());
 
-        foreach (Rect r in rend)
+        foreach (Rect r in candidates)
         {
             for (int i = 0; i < 3; i++)
             {

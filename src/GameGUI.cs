@@ -452,15 +452,15 @@ public class GameGUI: MonoBehaviour
     /// </summary>
     public void BonusClick()
     {
-        var t = new List<GameObject>();
+        var pool = new List<GameObject>();
         for (var i = 0 ; i < bonuses.Length ; i++)
         {
-            t.AddRange(Enumerable.Repeat(bonuses[i], bonusesChances[i]));
+            pool.AddRange(Enumerable.Repeat(bonuses[i], bonusesChances[i]));
         }
 
         var r = new System.Random();
-        var id = r.Next(0, t.Count);
-        var prize = t[id];
+        var id = r.Next(0, pool.Count);
+        var prize = pool[id];
 
         SGAnalytics.NewDesignEvent("bonus_win:" + prize.name);
 

@@ -107,9 +107,9 @@ public class LockGame : MonoBehaviour
         // again.
         done = true;
         yield return new WaitForSeconds(1f);
-        foreach (var ell in panel.GetComponentsInChildren<Lock>())
+        foreach (var panelLock in panel.GetComponentsInChildren<Lock>())
         {
-            ell.Unlock();
+            panelLock.Unlock();
         }
 
         yield return new WaitForSeconds(1f);

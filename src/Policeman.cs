@@ -78,26 +78,26 @@ public class Policeman : BaseUnit {
 
         if(availableMoves.Count() > 1) {
 
-            List<Vector2> foo = new List<Vector2>();
+            List<Vector2> highwayEnds = new List<Vector2>();
 
             // Exits that lead exactly onto a highway endpoint are dropped, so wandering units do
             // not drive to the map edge. This can empty the list, which the null check below then
             // catches.
             if (CurrentCrossroad.street1.size == Street.StreetSize.Highway) {
-                foo.Add(new Vector2(CurrentCrossroad.street1.x0, CurrentCrossroad.street1.y0));
-                foo.Add(new Vector2(CurrentCrossroad.street1.x1, CurrentCrossroad.street1.y1));
+                highwayEnds.Add(new Vector2(CurrentCrossroad.street1.x0, CurrentCrossroad.street1.y0));
+                highwayEnds.Add(new Vector2(CurrentCrossroad.street1.x1, CurrentCrossroad.street1.y1));
             }
 
             if (CurrentCrossroad.street2 != null && CurrentCrossroad.street2.size == Street.StreetSize.Highway) {
-                foo.Add(new Vector2(CurrentCrossroad.street2.x0, CurrentCrossroad.street2.y0));
-                foo.Add(new Vector2(CurrentCrossroad.street2.x1, CurrentCrossroad.street2.y1));
+                highwayEnds.Add(new Vector2(CurrentCrossroad.street2.x0, CurrentCrossroad.street2.y0));
+                highwayEnds.Add(new Vector2(CurrentCrossroad.street2.x1, CurrentCrossroad.street2.y1));
             }
 
             List<Crossroad> goodMove = new List<Crossroad>();
 
             foreach(var move in availableMoves) {
                 bool isBad = false;
-                foreach(var f in foo) {
+                foreach(var f in highwayEnds) {
                     float distance = Vector2.Distance(move.position, f);
                     if(distance < 0.001f) {
                         isBad = true;
