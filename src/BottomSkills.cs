@@ -1,4 +1,3 @@
-using System;
 using System.Collections;
 using System.Linq;
 using DalriVex.Center;
@@ -13,7 +12,6 @@ public class BottomSkills : MonoBehaviour
     private Image[] fills;
     private float[] activations;
     private float[] durations;
-    private static Func<Button,Image> bg;
 
     public static BottomSkills Instance { get; private set; }
 

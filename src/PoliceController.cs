@@ -67,8 +67,6 @@ public class PoliceController : MonoBehaviour {
         // keeps the defaults.
         switch(GameBehaviour.instance.chosenReward) {
             case 2:
-                maxUnits = maxUnits;
-                maxMaxUnits = maxMaxUnits;
                 break;
             case 1:
                 maxUnits += 2;
