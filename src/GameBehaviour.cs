@@ -184,7 +184,7 @@ public class GameBehaviour : MonoBehaviour
         };
 
         float[] minsq = new float[] {float.MaxValue, float.MaxValue, float.MaxValue};
-        Rect[] bests = new Rect[3];
+        Rect[] bests = new Rect[poiCount];
 
         // Only visible buildings smaller than 5000 in area can become banks; if none qualify,
         // every bests entry stays an empty Rect.
@@ -192,7 +192,7 @@ public class GameBehaviour : MonoBehaviour
 
         foreach (Rect r in candidates)
         {
-            for (int i = 0; i < 3; i++)
+            for (int i = 0; i < poiCount; i++)
             {
                 float dist = (r.center - positionGoals[i]).sqrMagnitude;
                 if (dist < minsq[i])
@@ -208,13 +208,13 @@ public class GameBehaviour : MonoBehaviour
                 new Vector3(bests[i].center.x, 60, bests[i].center.y), Color.green, 999);
 
         minsq = new float[] {float.MaxValue, float.MaxValue, float.MaxValue};
-        Vector2?[] rpositions = new Vector2?[3];
+        Vector2?[] rpositions = new Vector2?[poiCount];
 
         foreach (var st in world.Streets)
         {
             Vector2 st0 = new Vector2(st.x0, st.y0);
             Vector2 st1 = new Vector2(st.x1, st.y1);
-            for (int i = 0; i < 3; i++)
+            for (int i = 0; i < poiCount; i++)
             {
                 // Crosses vertical and horizontal probes of this length through the building
                 // centre with each street, and keeps the crossing nearest the centre as the bank's

@@ -51,11 +51,11 @@ public class MainMenu : MonoBehaviour
         bool offerShown = false;
 
         // The fuel offer appears only after a run, with the tank empty and at least one fuel ad
-        // already watched, and at most once every three days (60*60*24*3 = 259200 seconds since
-        // the last offer).
+        // already watched, and at most once every three days (OFFER_COOLDOWN seconds since the
+        // last offer).
         if (Wallet.WasInGame && Wallet.Fuel == 0 && Wallet.SeeAdsForFuel > 0)
         {
-            if ((DateTime.Now - Wallet.LastOffer).TotalSeconds > 60f * 60f * 24f * 3)
+            if ((DateTime.Now - Wallet.LastOffer).TotalSeconds > Constants.OFFER_COOLDOWN)
             {
                 // The offer time is recorded before the window opens, so the three-day wait starts
                 // even if the player declines.
@@ -133,7 +133,7 @@ public class MainMenu : MonoBehaviour
         Wallet.ConsumeFuel();
 
         // The oil button stays visible only during the first 24 hours after the last offer.
-        if ((DateTime.Now - Wallet.LastOffer).TotalSeconds > 60f * 60f * 24f)
+        if ((DateTime.Now - Wallet.LastOffer).TotalSeconds > Constants.OFFER_DURATION)
         {
             oilButton.transform.parent.gameObject.SetActive(false);
         }

@@ -20,7 +20,7 @@ public class OfferTime : MonoBehaviour {
         {
             lastTick = Time.time;
             // Remaining part of 24 hours since Wallet.LastOffer, redrawn at most once per second.
-            var result = new TimeSpan(24, 0, 0) - (DateTime.Now - Wallet.LastOffer);
+            var result = new TimeSpan(0, 0, Constants.OFFER_DURATION) - (DateTime.Now - Wallet.LastOffer);
             text.text = string.Format("{0:00}:{1:00}:{2:00}", result.Hours, result.Minutes, result.Seconds);
         }
 	}
