@@ -135,8 +135,7 @@ public class BaseUnit : MonoBehaviour
         var availableMoves = GetAvailableMoves(crossroad);
         // Accepts only a neighbour almost exactly in the requested direction, with a dot product
         // above 0.999.
-        var newCrossRoad = availableMoves.FirstOrDefault(c => Vector2.Dot((c.position - crossroad.position).normalized, direction.normalized) > .999f);
-        return newCrossRoad;
+        return availableMoves.FirstOrDefault(c => Vector2.Dot((c.position - crossroad.position).normalized, direction.normalized) > .999f);
     }
 
     protected Crossroad CurrentCrossroad
@@ -193,7 +192,7 @@ public class BaseUnit : MonoBehaviour
         
         // Uses the position from before this frame's step, so the drawn spot lags one frame
         // behind.
-        var newPos = (Vector2) startCrossroad.position + deltaVector * position;
+        var newPos = startCrossroad.position + deltaVector * position;
         transform.localPosition = new Vector3(newPos.x, up, newPos.y);
 
         if (rotated)

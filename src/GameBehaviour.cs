@@ -274,7 +274,7 @@ public class GameBehaviour : MonoBehaviour
             PoiGameObjects[i] =
                 Resources.Load("Game/World/Objects/Prefabs/poi" + i) as GameObject;
             PoiGameObjects[i] =
-                UnityEngine.Object.Instantiate(PoiGameObjects[i]) as GameObject;
+                UnityEngine.Object.Instantiate(PoiGameObjects[i]);
             PoiGameObjects[i].transform.SetParent(transform);
             PoiGameObjects[i].transform.localPosition =
                 new Vector3(pos.x, 0.2f, pos.y);
@@ -326,7 +326,7 @@ public class GameBehaviour : MonoBehaviour
         Crossroad c = world.GetNearestCrossRoad(new Vector2(playerInitialPos.x, playerInitialPos.z));
 
         GameObject playergo = Resources.Load("Game/World/Objects/Prefabs/player") as GameObject;
-        playergo = (GameObject) Instantiate(playergo);
+        playergo = Instantiate(playergo);
         player = playergo.AddComponent<Player>();
         player.transform.SetParent(gameObject.transform);
         player.SetStartPosition(c);

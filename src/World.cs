@@ -54,14 +54,12 @@ public class World
 	
 	float RndRange(float min, float max)
 	{
-		float result = (float)(min + this.rnd.NextDouble() * (max - min));		
-		return result;
+		return (float)(min + this.rnd.NextDouble() * (max - min));
 	}
 
 	float RndValue()
 	{
-		float result = (float)this.rnd.NextDouble();
-		return result;	
+		return (float)this.rnd.NextDouble();
 	}
 	
 	/// <summary>
@@ -373,7 +371,7 @@ public class World
 		world.transform.localScale = Vector3.one;		
 		attachedGo = world;
 
-		GameObject background = GameObject.Instantiate(Resources.Load("Game/World/City/Prefabs/background") as GameObject) as GameObject;
+		GameObject background = GameObject.Instantiate(Resources.Load("Game/World/City/Prefabs/background") as GameObject);
 		background.isStatic = true;
 		background.transform.SetParent(world.transform);
 		background.transform.localPosition = Vector3.zero;
@@ -383,7 +381,7 @@ public class World
 
 		foreach (var street in this.streets)
 		{
-			GameObject streetInstance = GameObject.Instantiate(Resources.Load("Game/World/City/Prefabs/street") as GameObject) as GameObject;
+			GameObject streetInstance = GameObject.Instantiate(Resources.Load("Game/World/City/Prefabs/street") as GameObject);
 			streetInstance.isStatic = true;
 			streetInstance.transform.SetParent(world.transform);
 			streetInstance.name = "street." + street.id;
@@ -421,7 +419,7 @@ public class World
 
 			if (street.size == Street.StreetSize.Highway)
 			{
-				GameObject sign = GameObject.Instantiate(Resources.Load("Game/World/City/Prefabs/exit") as GameObject) as GameObject;
+				GameObject sign = GameObject.Instantiate(Resources.Load("Game/World/City/Prefabs/exit") as GameObject);
 				sign.tag = "endsign";
 				sign.transform.SetParent(world.transform);
 
@@ -434,7 +432,7 @@ public class World
 					sign.transform.localPosition = new Vector3(street.x0, 0.2f, street.y0 - street.Width * 10);
 				}
 				
-				GameObject sign2 = GameObject.Instantiate(Resources.Load("Game/World/City/Prefabs/exit") as GameObject) as GameObject;
+				GameObject sign2 = GameObject.Instantiate(Resources.Load("Game/World/City/Prefabs/exit") as GameObject);
 				sign2.transform.SetParent(world.transform);
 				sign2.tag = "endsign";
 				if (street.Horizontal)
@@ -464,7 +462,7 @@ public class World
 
 			if (area >= parkSquareStartsFrom)
 			{
-				GameObject parkInstance = GameObject.Instantiate(Resources.Load("Game/World/City/Prefabs/park") as GameObject) as GameObject;
+				GameObject parkInstance = GameObject.Instantiate(Resources.Load("Game/World/City/Prefabs/park") as GameObject);
 				parkInstance.isStatic = true;
 				parkInstance.name = string.Format("park.{0}", r.GetId());
 				parkInstance.transform.SetParent(world.transform);
@@ -484,15 +482,15 @@ public class World
 
 			if (height > 35)
 			{
-				randomBuilding = GameObject.Instantiate(Resources.Load("Game/World/City/Prefabs/tall_" + rnd.Next(1, 4) + (rotate ? "_long" : string.Empty)) as GameObject) as GameObject;
+				randomBuilding = GameObject.Instantiate(Resources.Load("Game/World/City/Prefabs/tall_" + rnd.Next(1, 4) + (rotate ? "_long" : string.Empty)) as GameObject);
 			}
 			else if (height > 10)
 			{
-				randomBuilding = GameObject.Instantiate(Resources.Load("Game/World/City/Prefabs/mid_" + rnd.Next(1, 4) + (rotate ? "_long" : string.Empty)) as GameObject) as GameObject;
+				randomBuilding = GameObject.Instantiate(Resources.Load("Game/World/City/Prefabs/mid_" + rnd.Next(1, 4) + (rotate ? "_long" : string.Empty)) as GameObject);
 			}
 			else
 			{
-				randomBuilding = GameObject.Instantiate(Resources.Load("Game/World/City/Prefabs/short_" + rnd.Next(1, 5) + (rotate ? "_long" : string.Empty)) as GameObject) as GameObject;
+				randomBuilding = GameObject.Instantiate(Resources.Load("Game/World/City/Prefabs/short_" + rnd.Next(1, 5) + (rotate ? "_long" : string.Empty)) as GameObject);
 			}
 
 			randomBuilding.transform.localScale = new Vector3(r.width - buildingsPadding, height, r.height - buildingsPadding);
@@ -527,11 +525,11 @@ public class World
 
 				if (i < 2)
 				{
-					bonus = GameObject.Instantiate(Resources.Load("Game/World/City/Prefabs/fuel_bonus") as GameObject) as GameObject;
+					bonus = GameObject.Instantiate(Resources.Load("Game/World/City/Prefabs/fuel_bonus") as GameObject);
 				}
 				else
 				{
-					bonus = GameObject.Instantiate(Resources.Load("Game/World/City/Prefabs/money_bonus") as GameObject) as GameObject;
+					bonus = GameObject.Instantiate(Resources.Load("Game/World/City/Prefabs/money_bonus") as GameObject);
 				}
 
 				bonus.transform.SetParent(world.transform);

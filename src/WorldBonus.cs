@@ -38,7 +38,7 @@ public class WorldBonus : MonoBehaviour {
 
     private void GoFly(string text)
     {
-        GameObject fText = (GameObject)GameObject.Instantiate(flyingTextPrefab);
+        GameObject fText = GameObject.Instantiate(flyingTextPrefab);
         fText.transform.SetParent(transform.parent);
         fText.transform.localPosition = transform.localPosition;
         fText.SendMessage("SetText", text);
