@@ -47,7 +47,7 @@ public class GameGUI: MonoBehaviour
         bankArrows = new List<Image>();
         // Subscribed in Awake and removed in OnDestroy; without the removal a reloaded scene would
         // call handlers on a destroyed object.
-        GameBehaviour.OnStageEnter += GameBehaviour_OnStageChange;
+        GameBehaviour.OnStageEnter += GameBehaviour_OnStageEnter;
         GameBehaviour.OnStageExit += GameBehaviour_OnStageExit;
     }
 
@@ -70,7 +70,7 @@ public class GameGUI: MonoBehaviour
     void OnDestroy()
     {
         instance = null;
-        GameBehaviour.OnStageEnter -= GameBehaviour_OnStageChange;
+        GameBehaviour.OnStageEnter -= GameBehaviour_OnStageEnter;
         GameBehaviour.OnStageExit -= GameBehaviour_OnStageExit;
     }
 
@@ -98,7 +98,7 @@ public class GameGUI: MonoBehaviour
     /// Reacts to the stage being entered. Each stage is checked separately, so the order of the
     /// checks matters only if two could match at once.
     /// </summary>
-    void GameBehaviour_OnStageChange(GameBehaviour.GameStage oldStage, GameBehaviour.GameStage newStage)
+    void GameBehaviour_OnStageEnter(GameBehaviour.GameStage oldStage, GameBehaviour.GameStage newStage)
     {
         // On enter to: 
         if (newStage == GameBehaviour.GameStage.LookForBank)

@@ -94,8 +94,8 @@ public class Loading : MonoBehaviour
 
         // Seconds per letter. For example, 2 s across 7 letters reveals one letter about every
         // 0.29 s.
-        var a = timeToRenderText/validText.Length;
-        var n = (int) ((Time.time - startTime)/a);
+        var secondsPerLetter = timeToRenderText/validText.Length;
+        var n = (int) ((Time.time - startTime)/secondsPerLetter);
         if (infiniteLoop)
             n = 0;
 
